@@ -39,9 +39,7 @@ namespace ArtworkContentService
             get
             {
                 string sqlview = string.Empty;
-                // There is no added_date, error_no or file_id in this list, so the AddededDate,
-                // ErrorNo and FileTokenId accessors look up columns the loaded row does not carry.
-                sqlview = "artwork_servicestatus.transaction_id, artwork_servicestatus.filetoken_id, artwork_servicestatus.service_id, artwork_servicestatus.service_status, artwork_servicestatus.jsondata, artwork_servicestatus.count, artwork_servicestatus.iteration_count, artwork_servicestatus.log_text, artwork_servicestatus.error_text";
+                sqlview = "artwork_servicestatus.transaction_id, artwork_servicestatus.filetoken_id, artwork_servicestatus.service_id, artwork_servicestatus.service_status, artwork_servicestatus.added_date, artwork_servicestatus.error_no, artwork_servicestatus.jsondata, artwork_servicestatus.count, artwork_servicestatus.iteration_count, artwork_servicestatus.log_text, artwork_servicestatus.error_text";
                 return sqlview;
             }
         }
@@ -56,7 +54,7 @@ namespace ArtworkContentService
             string sqlmain=string.Empty;
             try
             {
-                sqlmain = "select " + SelectedColumns + " from artwork_servicestatus with (nolock) where service_id='" + ServiceId.Replace("'", "''") + "' and transaction_id='" + TransactionId.Replace("'", "''") + "' and file_id='" + FileId.Replace("'", "''") + "'";
+                sqlmain = "select " + SelectedColumns + " from artwork_servicestatus with (nolock) where service_id='" + ServiceId.Replace("'", "''") + "' and transaction_id='" + TransactionId.Replace("'", "''") + "' and filetoken_id='" + FileId.Replace("'", "''") + "'";
                 status = Obj_Db.GetDataSet(sqlmain, ref Obj_DataSet);
             }
             catch (Exception)
@@ -160,7 +158,7 @@ namespace ArtworkContentService
         {
             get
             {
-                if (IfExists) return Obj_DataSet.Tables[0].Rows[0]["file_id"].ToString();
+                if (IfExists) return Obj_DataSet.Tables[0].Rows[0]["filetoken_id"].ToString();
                 else return null;
             }
         }
@@ -267,7 +265,7 @@ namespace ArtworkContentService
             string sqlmain=string.Empty;
             try
             {
-                sqlmain = "insert into artwork_servicestatus with (rowlock) (transaction_id,file_id,service_id,added_date,service_status) values ('" + TransactionId.Replace("'", "''") + "','" + FileTokenId.Replace("'","''") +"','"+ ServiceId.Replace("'","''") + "',getdate(),1)";
+                sqlmain = "insert into artwork_servicestatus with (rowlock) (transaction_id,filetoken_id,service_id,added_date,service_status) values ('" + TransactionId.Replace("'", "''") + "','" + FileTokenId.Replace("'","''") +"','"+ ServiceId.Replace("'","''") + "',getdate(),1)";
                 status = Obj_Db.Execute(sqlmain);
 
             }

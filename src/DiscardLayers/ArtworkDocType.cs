@@ -1,7 +1,6 @@
 using System.Web;
 using System.Data.OleDb;
 using Karomi.Util;
-using Karomi.docgate;
 
 
 namespace DiscardLayers

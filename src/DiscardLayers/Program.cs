@@ -24,7 +24,6 @@ using Vintasoft.Imaging.Codecs.Decoders;
 using Vintasoft.Imaging.Codecs.Encoders;
 using Vintasoft.Imaging.ColorManagement;
 using Vintasoft.Imaging.ColorManagement.Icc;
-using Vintasoft.Imaging.Metadata;
 using Vintasoft.Imaging.Pdf;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -36,7 +35,6 @@ using System.Threading;
 using System.Reflection.Emit;
 using System.Dynamic;
 using System.IO.Compression;
-using System.Web.Services.Protocols;
 
 namespace DiscardLayers
 {

@@ -1,6 +1,5 @@
 using System.Data.OleDb;
 using Karomi.Util;
-using System.Web.Services;
 
 namespace DiscardLayers
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using System.Data.Sql;
 using System.Data.OleDb;
 using System.Web;
 
@@ -82,8 +81,7 @@ namespace DiscardLayers
 
         public void BeginTran()
         {
-            // Throws if the connection is not open. Only GetSingleValue enlists in this
-            // transaction; Execute and GetDataSet run without it.
+            // Throws if the connection is not open.
             Obj_Tran = Obj_Con.BeginTransaction();
             Transaction = TRANSACTION_ACTIVE;
         }
@@ -188,8 +186,7 @@ namespace DiscardLayers
                 }
                 Obj_Command.Connection = Obj_Con;
                 Obj_Command.CommandText = SqlQuery;
-                // The command is not enlisted in an active transaction, so the provider may reject
-                // it while one is open.
+                AssignTransaction(ref Obj_Command);
                 Obj_Command.ExecuteNonQuery();
                 Result = 0;
 
@@ -231,6 +228,7 @@ namespace DiscardLayers
                 Obj_Command = new OleDbCommand(SqlQuery, Obj_Con);
 
                 Obj_Command.CommandType = CommandType.Text;
+                AssignTransaction(ref Obj_Command);
                 Obj_Adapter = new OleDbDataAdapter();
                 Obj_Adapter.SelectCommand = Obj_Command;
 

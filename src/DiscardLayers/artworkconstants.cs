@@ -1,7 +1,6 @@
 using System;
 using System.Data.OleDb;
 using Karomi.Util;
-using System.Web.Services;
 
 namespace DiscardLayers
 {

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Data;
 using System.Data.OleDb;
 using Karomi.Util;
-using System.Web.Services;
 
 namespace DiscardLayers
 {

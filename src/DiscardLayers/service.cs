@@ -22,14 +22,7 @@ namespace DiscardLayers
         }
 
         private ServiceDb Obj_Db = null;
-        /// <summary>
-        /// One field shared by load and loadservice; whichever ran last decides what every
-        /// accessor, including configxml and assemblyname, reads from.
-        /// </summary>
         private DataSet Obj_Dataset = null;
-        /// <summary>
-        /// Never assigned here, so ifserviceexists is always false.
-        /// </summary>
         private DataSet Obj_ServiceDs = null;
         private bool IsDisposed = false;
         #endregion
@@ -387,7 +380,7 @@ namespace DiscardLayers
         {
             get
             {
-                if (ifexists) return Obj_Dataset.Tables[0].Rows[0]["config_xml"].ToString();
+                if (ifserviceexists) return Obj_ServiceDs.Tables[0].Rows[0]["config_xml"].ToString();
                 else return null;
             }
         }
@@ -396,14 +389,11 @@ namespace DiscardLayers
         {
             get
             {
-                if (ifexists) return Obj_Dataset.Tables[0].Rows[0]["assembly_name"].ToString();
+                if (ifserviceexists) return Obj_ServiceDs.Tables[0].Rows[0]["assembly_name"].ToString();
                 else return null;
             }
         }
 
-        /// <summary>
-        /// Overwrites the status row from load, since both share Obj_Dataset.
-        /// </summary>
         public int loadservice(string str_serviceid)
         {
             int int_status = -1;
@@ -411,7 +401,7 @@ namespace DiscardLayers
             try
             {
                 str_sqlmain = "select " + servicescolumns + " from artwork_services " + Obj_Db.nolock + " where service_id='" + str_serviceid.Replace("'", "''") + "'";
-                int_status = Obj_Db.GetDataSet(str_sqlmain, out Obj_Dataset);
+                int_status = Obj_Db.GetDataSet(str_sqlmain, out Obj_ServiceDs);
                 if (int_status == 0)
                     return int_status;
             }

@@ -119,7 +119,7 @@ namespace DiscardLayers
             string sequenceno = "";
             string sp_output = "";
             string dbType = "mssql";
-            string connectionString = "Provider = SQLOLEDB;User ID=dbuser;password=<password>;Initial Catalog=artworkcolors;Data Source=203.0.113.7";
+            string connectionString = ((System.Collections.Specialized.NameValueCollection)System.Configuration.ConfigurationSettings.GetConfig("installedgroup/installedsection"))["sequenceconnectionstring"];
 
             if (connectionString == "" || connectionString == null)
             {
@@ -131,7 +131,7 @@ namespace DiscardLayers
             {
 
                    // The obj_db argument is not used here; a separate connection is opened from
-                   // the fixed string and closed straight after.
+                   // the setting and closed straight after.
                    ServiceDb obj_db1 = new ServiceDb(connectionString,dbType);
                     // Only column 0 of the first row is read; a failed call leaves sp_output empty
                     // and makes this method return "".
