@@ -5,7 +5,8 @@
 set -e
 cd "$(dirname "$0")"
 bash stubs/pg-up.sh
-dotnet build DiscardLayers.slnx -nologo -v q -clp:"ErrorsOnly;NoSummary"
+log=$(mktemp)
+dotnet build DiscardLayers.slnx -nologo -v q >"$log" || { cat "$log"; exit 1; }
 out=$PWD/src/DiscardLayers/bin/Debug/net10.0
 dotnet stubs/DmsService/bin/Debug/net10.0/DmsService.dll "$out" >/dev/null &
 server=$!
