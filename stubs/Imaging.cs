@@ -18,7 +18,7 @@ namespace Vintasoft.Imaging.ColorManagement.Icc
     public class IccProfile
     {
         public IccProfile(string filename) { Bytes = File.ReadAllBytes(filename); }
-        public byte[] Bytes { get; }
+        internal byte[] Bytes { get; }
     }
 }
 
@@ -47,7 +47,7 @@ namespace Vintasoft.Imaging.Codecs.Decoders
             Resolution = new SizeF(horizontalResolution, verticalResolution);
         }
 
-        public SizeF Resolution { get; }
+        internal SizeF Resolution { get; }
     }
 }
 
@@ -58,11 +58,11 @@ namespace Vintasoft.Imaging.Codecs.Encoders
 
 namespace Vintasoft.Imaging
 {
-    public class VintasoftImage : IDisposable
+    public class PageImage : IDisposable
     {
         SKBitmap bitmap;
 
-        internal VintasoftImage(SKBitmap bitmap) { this.bitmap = bitmap; }
+        internal PageImage(SKBitmap bitmap) { this.bitmap = bitmap; }
 
         public int Width => bitmap.Width;
         public int Height => bitmap.Height;
@@ -87,11 +87,11 @@ namespace Vintasoft.Imaging
 
     public class ImageCollection : IDisposable
     {
-        readonly List<VintasoftImage> images = new List<VintasoftImage>();
+        readonly List<PageImage> images = new List<PageImage>();
         RenderingSettings rendering = new RenderingSettings(96, 96, InterpolationMode.Default, SmoothingMode.Default);
 
         public int Count => images.Count;
-        public VintasoftImage this[int index] => images[index];
+        public PageImage this[int index] => images[index];
 
         public void SetRenderingSettings(RenderingSettings settings) { rendering = settings; }
 
@@ -99,7 +99,7 @@ namespace Vintasoft.Imaging
         public void Add(Stream stream)
         {
             var options = new RenderOptions(Dpi: (int)rendering.Resolution.Width);
-            images.AddRange(Conversion.ToImages(stream, leaveOpen: true, options: options).Select(page => new VintasoftImage(page)));
+            images.AddRange(Conversion.ToImages(stream, leaveOpen: true, options: options).Select(page => new PageImage(page)));
         }
 
         public void Dispose() { images.ForEach(image => image.Dispose()); }
