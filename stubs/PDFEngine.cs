@@ -85,24 +85,24 @@ namespace CallasSoftware.PDFEngine
 
     public static class CProgress
     {
-        public enum PTB_EPreflightPart { preflight, fixups, save }
+        public enum PTB_EPreflightPart { preflight, save }
     }
 
     public static class CPreflight
     {
         public const uint PTB_MAX_END_PAGE = uint.MaxValue;
 
-        public enum PTB_PRCEDataType { varname, value }
+        public enum PTB_PRCEDataType { varname }
         public enum PTB_ESequenceState { begin, noneResult, infoResult, warningResult, errorResult, successResult, failureResult, end }
         public enum PTB_EFixupState { result_start, result_success, result_fail }
         public enum PTB_PRCERuleCheckSeverity { info, warning, error }
-        public enum PTB_EHitCBResult { PTB_EHitCBResult_ignoreAndCont, PTB_EHitCBResult_stop }
+        public enum PTB_EHitCBResult { PTB_EHitCBResult_ignoreAndCont }
         public enum PTB_ESaveAsReason { fixups }
         public enum PTB_ESaveAsReasonPDFX { none }
         public enum PTB_EPDFXVersion { none }
         public enum PTB_ESaveAsReasonPDFA { none }
         public enum PTB_EPDFAVersion { none }
-        public enum PTB_ESequenceReason { pdf, report, action }
+        public enum PTB_ESequenceReason { report, action }
 
         public delegate void PTB_PRCDynParamCB_Net(TDynParamID idParam, IntPtr userData);
         public delegate void PTB_SequenceCB_Net(string profile, string rule, string fixup, string action, PTB_ESequenceState state, IntPtr userData);
@@ -115,7 +115,7 @@ namespace CallasSoftware.PDFEngine
 
         public static CError.PTB_EError PTB_PRCGetDynParamData(TDynParamID idParam, PTB_PRCEDataType type, TStringID data)
         {
-            data.text = type == PTB_PRCEDataType.varname ? idParam.varname : idParam.value;
+            data.text = idParam.varname;
             return CError.PTB_EError.PTB_OK;
         }
 
