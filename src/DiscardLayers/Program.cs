@@ -705,10 +705,10 @@ namespace DiscardLayers
             NameValueCollection nameValue = (NameValueCollection)ConfigurationSettings.GetConfig("installedgroup/installedsection");
 
             //Get the path of the converted file folder from the configuration file
-            str_convertpdfpath = nameValue["filepath"].ToString() + "\\";
+            str_convertpdfpath = nameValue["filepath"].ToString() + Path.DirectorySeparatorChar;
 
             //Get the path of the original file folder from the configuration file
-            str_orgfilepath = nameValue["pdffilepath"].ToString() + "\\";
+            str_orgfilepath = nameValue["pdffilepath"].ToString() + Path.DirectorySeparatorChar;
 
 
             //Get the path of the preflight profile from the configuration file
@@ -979,14 +979,14 @@ namespace DiscardLayers
                 obj_imgcollection[0].DecodingSettings = objDecodingsettings;
                 obj_imgcollection[0].Resize(HRes, (int)height);
                 errorlogger.logmessage("PNG_SAVE FILE BEFORE");
-                obj_imgcollection[0].Save(convertpdfpath + "\\filename.png", pnqEncoder);
+                obj_imgcollection[0].Save(convertpdfpath + Path.DirectorySeparatorChar + "filename.png", pnqEncoder);
                 errorlogger.logmessage("PNG_SAVE FILE AFTER");
             }
 
 
 
 
-            FileStream strmobj_stream = new FileStream(convertpdfpath + "\\filename.png", FileMode.Open, FileAccess.Read);
+            FileStream strmobj_stream = new FileStream(convertpdfpath + Path.DirectorySeparatorChar + "filename.png", FileMode.Open, FileAccess.Read);
             source = null;
             source = new byte[strmobj_stream.Length];
             strmobj_stream.Read(source, 0, Convert.ToInt32(strmobj_stream.Length));

@@ -15,9 +15,6 @@ namespace DiscardLayers.Tests
 
         static string Run(params string[] args)
         {
-            // On Linux the program's backslash-joined files lie beside the folders it deletes after a
-            // run, so a run starts from an empty work folder (testhost.dll.config's filepath).
-            if (Directory.Exists("/tmp/discardlayers-tests")) Directory.Delete("/tmp/discardlayers-tests", true);
             TextWriter console = Console.Out;
             var output = new StringWriter();
             Console.SetOut(output);
@@ -70,13 +67,20 @@ namespace DiscardLayers.Tests
         [Fact]
         public void WithoutTheEngineLicenceNothingIsRenderedAndTheRowIsStillSet()
         {
+            // A licensed run of another version first, in the same work folders (testhost.dll.config).
+            store.AddVersion("licensed-before1", StoreFixture.Pdf((612, 792), (612, 792)), 1);
             store.AddVersion("unlicensed1", StoreFixture.Pdf((612, 792)), 1);
+            CLib.Licensed = true;
+            try { Run("licensed-before1"); }
+            finally { CLib.Licensed = false; }
 
             Run("unlicensed1");
 
             Assert.Equal(1, store.Count("from artwork_discardlayers where transaction_id = 'tr-unlicensed1'"));
             Assert.Equal(0, store.Count("from artwork_pngfile where file_versionid = 'unlicensed1'"));
             Assert.Equal(0, store.Count("from kb_hiddencontent where versionid = 'unlicensed1'"));
+            Assert.Equal(DBNull.Value, store.Scalar("select content from kb_content where rowguid = 'thumb-unlicensed1'"));
+            Assert.Empty(Directory.GetFiles("/tmp/discardlayers-tests", "*Convert.pdf", SearchOption.AllDirectories));
             Assert.Equal(3, store.Scalar("select service_status from artwork_servicestatus where transaction_id = 'tr-unlicensed1'"));
         }
     }
