@@ -379,10 +379,9 @@ namespace DiscardLayers
                         {
                             if (Obj_Tran != null)
                             {
-                                // Closing with an active transaction commits it rather than
-                                // rolling back.
+                                // Closing with an active transaction rolls it back.
                                 if (Transaction == TRANSACTION_ACTIVE)
-                                    Obj_Tran.Commit();
+                                    Obj_Tran.Rollback();
                                 Obj_Tran.Dispose();
 
                             }

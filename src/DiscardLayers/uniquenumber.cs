@@ -42,8 +42,8 @@ namespace DiscardLayers
         {
             
             // Seeded from the clock, so two instances created within the same tick share a seed
-            // and produce the same sequence; the shared incrementor added below is what still
-            // tells such calls apart.
+            // and produce the same sequence; the shared incrementor added below, taken atomically,
+            // is what still tells such calls apart.
             Random random = new Random((int)DateTime.Now.Ticks + DateTime.Now.Millisecond);
             String ts1 = DateTime.Now.ToString("ddMMyyyyHHmmssfff");
                        
@@ -51,7 +51,7 @@ namespace DiscardLayers
             // Appending 100000 concatenates the digits "100000" to the text rather than adding
             // numerically, e.g. 42 becomes "42100000". Math.Abs gives a negative result for
             // int.MinValue, and 10 * random.Next() can overflow.
-            string second6 = (Math.Abs(10 * random.Next()) + ++incrementor).ToString() + 100000;
+            string second6 = (Math.Abs(10 * random.Next()) + System.Threading.Interlocked.Increment(ref incrementor)).ToString() + 100000;
 
             random = null;
 
@@ -60,8 +60,7 @@ namespace DiscardLayers
             string resultvalue = Convertion(10, 36, ts1) + Convertion(10, 36, second6);
 
 
-            // The counter is static and shared by every instance with no locking, so concurrent
-            // callers can read the same value.
+            // The counter is static and shared by every instance.
             if (incrementor >= int.MaxValue)
             {
                 incrementor = 0;
@@ -118,27 +117,14 @@ namespace DiscardLayers
            
             string sequenceno = "";
             string sp_output = "";
-            string dbType = "mssql";
-            string connectionString = ((System.Collections.Specialized.NameValueCollection)System.Configuration.ConfigurationSettings.GetConfig("installedgroup/installedsection"))["sequenceconnectionstring"];
 
-            if (connectionString == "" || connectionString == null)
-            {
-                connectionString = "Provider = SQLOLEDB;User ID=dbuser;password=<password>;Initial Catalog=artworkcolors;Data Source=203.0.113.7";
-
-            }
-
-            if (connectionString != "" && connectionString != null)
+            if (obj_db != null)
             {
 
-                   // The obj_db argument is not used here; a separate connection is opened from
-                   // the setting and closed straight after.
-                   ServiceDb obj_db1 = new ServiceDb(connectionString,dbType);
-                    // Only column 0 of the first row is read; a failed call leaves sp_output empty
-                    // and makes this method return "".
-                    obj_db1.GetSingleValue("exec portal_getsequenceno", 0, out sp_output);
-                    obj_db1.Close();
-                    obj_db1.Dispose();
-                    obj_db1 = null;
+                    // The sequence comes from the caller's database. Only column 0 of the first
+                    // row is read; a failed call leaves sp_output empty and makes this method
+                    // return "".
+                    obj_db.GetSingleValue("exec portal_getsequenceno", 0, out sp_output);
           
 
                 

@@ -102,7 +102,7 @@ namespace DiscardLayers.Tests
         }
 
         [Fact]
-        public void UniqueNumbersHaveTheAskedLengthAndTakeTheDatabaseSequence()
+        public void UniqueNumbersHaveTheAskedLengthAndTakeTheCallersDatabaseSequence()
         {
             var numbers = new uniquenumber();
             Assert.Equal(21, numbers.GetUniqueNumber().Length);
@@ -115,6 +115,14 @@ namespace DiscardLayers.Tests
             string fromdb = numbers.GetUniqueNumber(30, Db());
             Assert.Equal(30, fromdb.Length);
             Assert.Matches("^0+" + numbers.convert(next, 0), fromdb);
+
+            // Within the caller's transaction, only its connection sees this sequence.
+            ServiceDb db = Db();
+            db.BeginTran();
+            db.Execute("create or replace function portal_getsequenceno() returns bigint language sql as 'select 46655'");
+            fromdb = numbers.GetUniqueNumber(30, db);
+            db.RollBackTran();
+            Assert.Matches("^0+ZZZ", fromdb);
         }
 
         [Fact]
@@ -163,7 +171,11 @@ namespace DiscardLayers.Tests
             Assert.Equal(0, db.Execute("insert into artwork_transaction values ('tr-commit', 'v', 't')"));
             db.CommitTran();
             Assert.Equal(1, store.Count("from artwork_transaction where transaction_id = 'tr-commit'"));
+
+            db.BeginTran();
+            db.Execute("insert into artwork_transaction values ('tr-closed', 'v', 't')");
             Assert.Equal(0, db.Close());
+            Assert.Equal(0, store.Count("from artwork_transaction where transaction_id = 'tr-closed'"));
         }
     }
 }
