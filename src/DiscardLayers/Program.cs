@@ -75,9 +75,6 @@ namespace DiscardLayers
             }
             #endregion Properties
 
-            /// <summary>
-            /// The query is built from the pdfname property, which reads the currently loaded row.
-            /// </summary>
             public int load(string str_transactionid, string file_id)
             {
                 int status = -1;
@@ -85,7 +82,7 @@ namespace DiscardLayers
 
                 try
                 {
-                    Selectquery = " select " + selectedcolumns + " from artwork_discardlayerseparation with (nolock) where transaction_id='" + (str_transactionid ?? "").Replace("'", "''") + "' and file_id='" + file_id.Replace("'", "''") + "' and pdf_name=N'" + pdfname.Replace("'", "''") + "'";
+                    Selectquery = " select " + selectedcolumns + " from artwork_discardlayerseparation with (nolock) where transaction_id='" + (str_transactionid ?? "").Replace("'", "''") + "' and file_id='" + file_id.Replace("'", "''") + "'";
                     status = obj_db.GetDataSet(Selectquery, out obj_dataset);
                 }
                 catch (Exception ex)
@@ -120,12 +117,12 @@ namespace DiscardLayers
 
             public string fileid
             {
-                get { if (ifexists) return obj_dataset.Tables[0].Rows[0]["filetoken_id"].ToString(); else return null; }
+                get { if (ifexists) return obj_dataset.Tables[0].Rows[0]["file_id"].ToString(); else return null; }
             }
 
             public string pdfname
             {
-                get { if (ifexists) return obj_dataset.Tables[0].Rows[0]["pdfname"].ToString(); else return null; }
+                get { if (ifexists) return obj_dataset.Tables[0].Rows[0]["pdf_name"].ToString(); else return null; }
             }
 
             public string layercontentid
@@ -169,7 +166,7 @@ namespace DiscardLayers
 
                 try
                 {
-                    Insertquery = "delete from artwork_layerseparation with (rowlock) where transaction_id = '" + (transactionid ?? "").Replace("'", "''") + "' and file_id='" + (fileid ?? "").Replace("'", "''") + "'";
+                    Insertquery = "delete from artwork_discardlayerseparation with (rowlock) where transaction_id = '" + (transactionid ?? "").Replace("'", "''") + "' and file_id='" + (fileid ?? "").Replace("'", "''") + "'";
                     status = obj_db.Execute(Insertquery);
                 }
                 catch (Exception ex)
@@ -420,11 +417,10 @@ namespace DiscardLayers
         {
             int Status = -1;
             Obj_Db = null;
-            TenantDbId = "00000000000000000001";
             try
             {
 
-                if (TenantDbId == string.Empty)
+                if (TenantDbId != string.Empty)
                 {
                     Obj_Db = new karomidb(CompanyId, TenantDbId, FendetecEnterprisePath);
                 }
@@ -536,12 +532,14 @@ namespace DiscardLayers
                         if (StrP_statusqueue == "1" || StrP_statusqueue == "0")
                         {
                             System.Console.WriteLine("*** File is Processing on Callas Server..Please wait a Moment...");
-                            // A return of 0 is needed before the rerun starts. Any other value
-                            // only logs, and the status row is left unchanged.
+                            // A return of 0 is needed before the rerun starts, and from the rerun
+                            // before the row is set to processed. Any other value only logs, and
+                            // the status row is left unchanged.
                             status = CheckDiscardEntry(strTransactionid, FileVersionId, strfiletokenid, ServiceId, pdf_name, Obj_Db, obj_user);
                             if (status == 0)
-                            {
                                 status = ReRunProcess(strTransactionid, strfiletokenid, ServiceId, FileVersionId, Obj_Db, obj_user);
+                            if (status == 0)
+                            {
                                 Selectquery = "update " + Obj_Db.datadb + "artwork_servicestatus with (rowlock) set service_status='" + Statusqueue_Processed + "' where service_id='" + ServiceId.Replace("'", "''") + "' and transaction_id='" + strTransactionid.Replace("'", "''") + "'";
                                 status = Obj_Db.Execute(Selectquery);
                                 System.Console.WriteLine("Status has been Updated...!!!");
@@ -562,8 +560,10 @@ namespace DiscardLayers
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                errorlogger.logmessage("DiscardLayers == Error in CheckConvertPDFContent. Exception Message :" + ex.Message);
+                throw;
             }
             finally
             {
@@ -884,7 +884,7 @@ namespace DiscardLayers
             string PNGFile = fileversionid + "_convert_";
 
             // GetDirectoryName drops the file name and the trailing separator, so convertpdfpath
-            // is the folder path without a final backslash.
+            // is the folder path without a final separator.
             convertpdfpath = System.IO.Path.GetDirectoryName(convertpdfpath);
             ImageCollection obj_imgcollection = new ImageCollection();
             obj_imgcollection.SetRenderingSettings(new RenderingSettings(resolution, resolution, InterpolationMode.HighQualityBicubic, SmoothingMode.HighQuality));
@@ -902,13 +902,13 @@ namespace DiscardLayers
                     errorlogger.logmessage("Save PNG Before>>>");
                     // Page files are numbered from 1. For version "V1", page 2 becomes
                     // "V1_convert_2.png", and the same number is stored as pngfile_page.
-                    obj_imgcollection[i].Save(convertpdfpath + PNGFile + (i + 1) + ".png", pnqEncoder);
+                    obj_imgcollection[i].Save(convertpdfpath + Path.DirectorySeparatorChar + PNGFile + (i + 1) + ".png", pnqEncoder);
                     errorlogger.logmessage("Save PNG After>>>");
                     // strbasefile receives the pngid and is later stored as the comparestatus
                     // pngid.
                     status = pngfileadd(fileversionid, TransactionId, FiletokenId, PNGFile + (i + 1) + ".png", (i + 1).ToString(), ref Obj_Db, out strbasefile);
                     byte[] chunk = null;
-                    FileStream objfs = new FileStream(convertpdfpath + PNGFile + (i + 1) + ".png", FileMode.Open);
+                    FileStream objfs = new FileStream(convertpdfpath + Path.DirectorySeparatorChar + PNGFile + (i + 1) + ".png", FileMode.Open);
                     long filesize = objfs.Length;
                     errorlogger.logmessage("PNGFILECONTENT>>>>>" + filesize);
                     // A zero-length file leaves chunk null. AddPNGContent then fails when it reads
@@ -1295,8 +1295,7 @@ namespace DiscardLayers
 
         /// <summary>
         /// Inserts a row only when none exists for the same version, transaction, token and page,
-        /// so a rerun keeps the earlier row. pngid is generated before the check and is returned
-        /// even when no insert happens.
+        /// so a rerun keeps the earlier row and gets back its pngid.
         /// </summary>
         public static int pngfileadd(string str_fileversionid, string TransactionId, string FiletokenId, string str_pngfilename, string str_pageno, ref karomidb obj_db, out string pngid)
         {
@@ -1304,17 +1303,15 @@ namespace DiscardLayers
 
             string strquery = "";
             string strcount = "";
-            int count = 0;
 
             pngid = artworkconstants.getuniquenumber("001");
             try
             {
-                strquery = "select count(*) from artwork_pngfile with (nolock) where file_versionid='" + str_fileversionid.Replace("'", "''") + "' and transaction_id='" + TransactionId.Replace("'", "''") + "' and filetoken_id='" + FiletokenId.Replace("'", "''") + "' and pngfile_page=N'" + str_pageno.Replace("'", "''") + "'";
+                strquery = "select pngid from artwork_pngfile with (nolock) where file_versionid='" + str_fileversionid.Replace("'", "''") + "' and transaction_id='" + TransactionId.Replace("'", "''") + "' and filetoken_id='" + FiletokenId.Replace("'", "''") + "' and pngfile_page=N'" + str_pageno.Replace("'", "''") + "'";
 
                 status = obj_db.GetSingleValue(strquery, 0, ref strcount);
-                int.TryParse(strcount, out count);
 
-                if (count == 0)
+                if (strcount == "")
                 {
                     // pngfile_versionid is inserted empty and filled in later by UpdatePngFileData
                     // once the PNG is stored.
@@ -1323,6 +1320,7 @@ namespace DiscardLayers
                 }
                 else
                 {
+                    pngid = strcount;
                     Log.LogMessage("Existed Entries in artwork_pngfile");
                 }
             }
@@ -1557,7 +1555,7 @@ namespace DiscardLayers
         {
 
 
-            int status = 0;
+            int status = -1;
 
             PTB_EError err = PTB_EError.PTB_OK;
 

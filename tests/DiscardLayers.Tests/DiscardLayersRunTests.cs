@@ -48,6 +48,14 @@ namespace DiscardLayers.Tests
             byte[] page2 = (byte[])store.Scalar("select c.content from kb_file f join kb_version v on v.fileid = f.fileid join kb_content c on c.rowguid = v.contentguid where f.title = 'run1_convert_2.png'");
             Assert.Equal(612, StoreFixture.Png(page2).Width);
             Assert.NotNull(StoreFixture.Png((byte[])store.Scalar("select content from kb_content where rowguid = 'thumb-run1'")));
+
+            // A rerun keeps the pages' artwork_pngfile rows and queues comparisons of those rows.
+            store.Sql("delete from artwork_discardlayers where transaction_id = 'tr-run1'; update artwork_servicestatus set service_status = 1 where transaction_id = 'tr-run1'");
+            CLib.Licensed = true;
+            try { Run("run1"); }
+            finally { CLib.Licensed = false; }
+            Assert.Equal(2, store.Count("from artwork_pngfile where file_versionid = 'run1'"));
+            Assert.Equal(4, store.Count("from artwork_comparestatus c join artwork_pngfile p on p.pngid = c.pngid where c.file_versionid = 'run1'"));
         }
 
         [Fact]
@@ -65,7 +73,7 @@ namespace DiscardLayers.Tests
         }
 
         [Fact]
-        public void WithoutTheEngineLicenceNothingIsRenderedAndTheRowIsStillSet()
+        public void WithoutTheEngineLicenceNothingIsRenderedAndTheRowStaysOpen()
         {
             // A licensed run of another version first, in the same work folders (testhost.dll.config).
             store.AddVersion("licensed-before1", StoreFixture.Pdf((612, 792), (612, 792)), 1);
@@ -81,7 +89,7 @@ namespace DiscardLayers.Tests
             Assert.Equal(0, store.Count("from kb_hiddencontent where versionid = 'unlicensed1'"));
             Assert.Equal(DBNull.Value, store.Scalar("select content from kb_content where rowguid = 'thumb-unlicensed1'"));
             Assert.Empty(Directory.GetFiles("/tmp/discardlayers-tests", "*Convert.pdf", SearchOption.AllDirectories));
-            Assert.Equal(3, store.Scalar("select service_status from artwork_servicestatus where transaction_id = 'tr-unlicensed1'"));
+            Assert.Equal(1, store.Scalar("select service_status from artwork_servicestatus where transaction_id = 'tr-unlicensed1'"));
         }
     }
 }

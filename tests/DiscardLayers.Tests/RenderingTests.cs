@@ -38,13 +38,12 @@ namespace DiscardLayers.Tests
             store.AddVersion(version, pdf, null);
             var db = store.OpenStore();
             var user = store.User(db);
-            // The page files are named from the folder path without a separator, as the program joins them.
             string folder = Directory.CreateTempSubdirectory().FullName;
 
             Program.overprintthumbnail("tr-" + version, "tok-" + version, pdf, "", version, ref db, ref user, folder + "/Convert.pdf");
 
-            Assert.Equal(width, StoreFixture.Png(File.ReadAllBytes(folder + version + "_convert_1.png")).Width);
-            Assert.Equal(200, StoreFixture.Png(File.ReadAllBytes(folder + version + "_convert_2.png")).Height);
+            Assert.Equal(width, StoreFixture.Png(File.ReadAllBytes(folder + "/" + version + "_convert_1.png")).Width);
+            Assert.Equal(200, StoreFixture.Png(File.ReadAllBytes(folder + "/" + version + "_convert_2.png")).Height);
             var thumbnail = StoreFixture.Png((byte[])store.Scalar("select content from kb_content where rowguid = 'thumb-' || $1", version));
             Assert.Equal((thumbWidth, thumbHeight), (thumbnail.Width, thumbnail.Height));
         }
