@@ -64,8 +64,8 @@ namespace DiscardLayers
                 filename = System.DateTime.Now.Month + "-" + System.DateTime.Now.Day + "-" + System.DateTime.Now.Year;
 
                  str_strFileName = logfilepath + "\\" + filename + ".log";
-                // Only an absent file is created, so an existing day's file is appended to and
-                // never truncated. Both branches write the same entry layout.
+                // Both branches append, so a day's file is never truncated, even when another
+                // writer created it in between. Both branches write the same entry layout.
                 if (File.Exists(str_strFileName))
                 {
 
@@ -80,9 +80,9 @@ namespace DiscardLayers
                 else
                 {
 
-                    // File.CreateText does not create missing directories. If the "log" folder is
+                    // StreamWriter does not create missing directories. If the "log" folder is
                     // absent it throws, and the entry goes to logerror instead.
-                    StreamWriter sw = File.CreateText(str_strFileName);
+                    StreamWriter sw = new StreamWriter(str_strFileName, true);
                     sw.WriteLine("Date and Time\t\t==" + System.DateTime.Now.ToLongDateString() + "  " + System.DateTime.Now.ToLongTimeString());
                     sw.WriteLine(str_message);
                     sw.WriteLine();
@@ -137,7 +137,7 @@ namespace DiscardLayers
                 else
                 {
 
-                    StreamWriter sw = File.CreateText(str_strFileName);
+                    StreamWriter sw = new StreamWriter(str_strFileName, true);
                     sw.WriteLine("Date and Time\t\t==" + System.DateTime.Now.ToLongDateString() + "  " + System.DateTime.Now.ToLongTimeString());
                     sw.WriteLine("Error Message\t\t==" + obj_exception.Message);
                     sw.WriteLine("Stack Trace\t\t==" + obj_exception.StackTrace);
@@ -186,7 +186,7 @@ namespace DiscardLayers
                 else
                 {
 
-                    StreamWriter sw = File.CreateText(str_strFileName);
+                    StreamWriter sw = new StreamWriter(str_strFileName, true);
                     sw.WriteLine("Date and Time\t\t==" + System.DateTime.Now.ToLongDateString() + "  " + System.DateTime.Now.ToLongTimeString());
                     sw.WriteLine(Message);
                     sw.WriteLine();
@@ -241,7 +241,7 @@ namespace DiscardLayers
                 else
                 {
 
-                    StreamWriter sw = File.CreateText(str_strFileName);
+                    StreamWriter sw = new StreamWriter(str_strFileName, true);
                     sw.WriteLine("Date and Time\t\t==" + System.DateTime.Now.ToLongDateString() + "  " + System.DateTime.Now.ToLongTimeString());
                     sw.WriteLine("Error Message\t\t==" + obj_exception.Message);
                     sw.WriteLine("Stack Trace\t\t==" + obj_exception.StackTrace);
