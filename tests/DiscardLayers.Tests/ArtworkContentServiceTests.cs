@@ -4,7 +4,7 @@ using Xunit;
 
 namespace DiscardLayers.Tests
 {
-    /// <summary>J9 and J10: the ArtworkContentService library.</summary>
+    /// <summary>The ArtworkContentService library.</summary>
     [Collection("store")]
     public class ArtworkContentServiceTests
     {

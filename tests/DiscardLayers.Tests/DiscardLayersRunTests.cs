@@ -5,7 +5,7 @@ using Xunit;
 
 namespace DiscardLayers.Tests
 {
-    /// <summary>J1 and J2: the program from Main, as its user starts it.</summary>
+    /// <summary>The program from Main, as its user starts it.</summary>
     [Collection("store")]
     public class DiscardLayersRunTests
     {

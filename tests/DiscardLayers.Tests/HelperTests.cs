@@ -20,7 +20,7 @@ namespace DiscardLayers.Tests
         }
     }
 
-    /// <summary>J3 to J8: the public helper classes of DiscardLayers.</summary>
+    /// <summary>The public helper classes of DiscardLayers.</summary>
     [Collection("store")]
     public class HelperTests
     {
