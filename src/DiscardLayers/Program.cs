@@ -1583,7 +1583,7 @@ namespace DiscardLayers
             {
                 System.Console.WriteLine("DoFlattenEnumerate error>>>");
                 str_errortext = str_errortext + "</br>" + ex.ToString();
-                servicestatus = 4;
+                servicestatus = ServiceConstants.SERVICE_ERROR;
                 errorlogger.logmessage("DisCard layers == Error in doflattenenumerate. Exception Message :" + ex.Message);
             }
 
@@ -1622,9 +1622,9 @@ namespace DiscardLayers
                 DestFile = str_newfilepath;
 
                 // Pages run from 0 to PTB_MAX_END_PAGE, so the whole document is processed.
-                err = CPreflight.PTB_Preflight(pdf, str_discardlayerprofilepath, dynParamCB, (IntPtr)(0), cb_Seq, (IntPtr)(0), cb_Fixup, (IntPtr)(0), cb_Hit, (IntPtr)(0), cb_Progress, (IntPtr)(0), cb_SaveAs, (IntPtr)(0), cb_SequenceSaveAs, (IntPtr)(0), false, flags, 0, CPreflight.PTB_MAX_END_PAGE, result, (IntPtr)(0));
+                err = CPreflight.PTB_Preflight(pdf, str_discardlayerprofilepath, dynParamCB, IntPtr.Zero, cb_Seq, IntPtr.Zero, cb_Fixup, IntPtr.Zero, cb_Hit, IntPtr.Zero, cb_Progress, IntPtr.Zero, cb_SaveAs, IntPtr.Zero, cb_SequenceSaveAs, IntPtr.Zero, false, flags, 0, CPreflight.PTB_MAX_END_PAGE, result, IntPtr.Zero);
 
-                CPreflight.PTB_PreflightRelease(result, (IntPtr)(0));
+                CPreflight.PTB_PreflightRelease(result, IntPtr.Zero);
                 if (err != PTB_EError.PTB_OK)
                 {
                     return err;
@@ -1638,7 +1638,7 @@ namespace DiscardLayers
             {
                 System.Console.WriteLine("Doflattenlayer error");
                 str_errortext = str_errortext + "</br>" + ex.Message;
-                servicestatus = 4;
+                servicestatus = ServiceConstants.SERVICE_ERROR;
                 return err;
             }
 
@@ -1744,7 +1744,7 @@ namespace DiscardLayers
             catch (Exception ex)
             {
                 str_errortext = str_errortext + "</br>" + ex.ToString();
-                servicestatus = 4;
+                servicestatus = ServiceConstants.SERVICE_ERROR;
                 errorlogger.logmessage("ColorSeparation == Error in sequenceCB. Exception Message:  " + ex.Message);
             }
         }
@@ -1786,7 +1786,7 @@ namespace DiscardLayers
             catch (Exception ex)
             {
                 str_errortext = str_errortext + "</br>" + ex.ToString();
-                servicestatus = 4;
+                servicestatus = ServiceConstants.SERVICE_ERROR;
                 errorlogger.logmessage("ColorSeparation == Error in fixupCB. Exception Message:  " + ex.Message);
 
             }
@@ -1823,7 +1823,7 @@ namespace DiscardLayers
             catch (Exception ex)
             {
                 str_errortext = str_errortext + "</br>" + ex.ToString();
-                servicestatus = 4;
+                servicestatus = ServiceConstants.SERVICE_ERROR;
                 errorlogger.logmessage("ColorSeparation == Error in hitCB. Exception Message:  " + ex.Message);
 
             }
@@ -1850,7 +1850,7 @@ namespace DiscardLayers
             catch (Exception ex)
             {
                 str_errortext = str_errortext + "</br>" + ex.ToString();
-                servicestatus = 4;
+                servicestatus = ServiceConstants.SERVICE_ERROR;
                 errorlogger.logmessage("ColorSeparation == Error in progressCB. Exception Message:  " + ex.Message);
 
             }
@@ -1871,7 +1871,7 @@ namespace DiscardLayers
             catch (Exception ex)
             {
                 str_errortext = str_errortext + "</br>" + ex.ToString();
-                servicestatus = 4;
+                servicestatus = ServiceConstants.SERVICE_ERROR;
                 errorlogger.logmessage("Discard separation == Error in progressCB. Exception Message:  " + ex.Message);
 
             }
@@ -1920,7 +1920,7 @@ namespace DiscardLayers
             catch (Exception ex)
             {
                 str_errortext = str_errortext + "</br>" + ex.ToString();
-                servicestatus = 4;
+                servicestatus = ServiceConstants.SERVICE_ERROR;
                 errorlogger.logmessage("Discard separation == Error in saveCB. Exception Message:  " + ex.Message);
 
             }
@@ -1976,7 +1976,7 @@ namespace DiscardLayers
             catch (Exception ex)
             {
                 str_errortext = str_errortext + "</br>" + ex.ToString();
-                servicestatus = 4;
+                servicestatus = ServiceConstants.SERVICE_ERROR;
                 errorlogger.logmessage("Discard separation == Error in sequenceSaveCB. Exception Message:  " + ex.Message);
             }
             return null;
@@ -2002,7 +2002,7 @@ namespace DiscardLayers
             catch (Exception ex)
             {
                 str_errortext = str_errortext + "</br>" + ex.ToString();
-                servicestatus = 4;
+                servicestatus = ServiceConstants.SERVICE_ERROR;
                 errorlogger.logmessage("Discard separation == Error in splitLayersCB. Exception Message:  " + ex.Message);
 
             }
@@ -2061,7 +2061,7 @@ namespace DiscardLayers
             catch (Exception ex)
             {
                 str_errortext = str_errortext + "</br>" + ex.ToString();
-                servicestatus = 4;
+                servicestatus = ServiceConstants.SERVICE_ERROR;
                 errorlogger.logmessage("Discard separation == Error in getString. Exception Message:  " + ex.Message);
             }
             return string.Empty;
