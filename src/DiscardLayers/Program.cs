@@ -968,10 +968,10 @@ namespace DiscardLayers
                 // numbers: a 1000 x 1414 page with HRes 150 gives a height of 212.1, capped to
                 // 170, and a width of 0.707 * 170 = 120.2, so 120 x 170. A 1414 x 1000 page gives
                 // a height of 106.07 and keeps a width of 150.
-                decimal height = Math.Min((decimal)obj_imgcollection[0].Height / (decimal)obj_imgcollection[0].Width * (decimal)HRes, (decimal)170);
+                decimal height = Math.Min((decimal)obj_imgcollection[0].Height / obj_imgcollection[0].Width * HRes, 170);
                 if (height == 170)
                 {
-                    decimal width = Math.Min((decimal)obj_imgcollection[0].Width / (decimal)obj_imgcollection[0].Height * height, (decimal)150);
+                    decimal width = Math.Min((decimal)obj_imgcollection[0].Width / obj_imgcollection[0].Height * height, 150);
                     HRes = (int)width;
 
                 }
@@ -987,7 +987,6 @@ namespace DiscardLayers
 
 
             FileStream strmobj_stream = new FileStream(convertpdfpath + Path.DirectorySeparatorChar + "filename.png", FileMode.Open, FileAccess.Read);
-            source = null;
             source = new byte[strmobj_stream.Length];
             strmobj_stream.Read(source, 0, Convert.ToInt32(strmobj_stream.Length));
             // This is the only query in the file with OleDb positional parameters. The "?" markers
@@ -1652,7 +1651,6 @@ namespace DiscardLayers
         public static void modifyDynParamCB(TDynParamID idParam, IntPtr userData)
         {
             string Dpi = string.Empty;
-            string Size = string.Empty;
             TStringID varname = new TStringID();
 
             CPreflight.PTB_PRCGetDynParamData(idParam, CPreflight.PTB_PRCEDataType.varname, varname);
@@ -1661,8 +1659,7 @@ namespace DiscardLayers
                 // float.ToString uses the current culture. On a comma-decimal culture a fractional
                 // value would contain a comma, but calcOptimalDPI always produces a whole multiple
                 // of 30.
-                Size = dynamicDpi.ToString();
-                Dpi = Size;
+                Dpi = dynamicDpi.ToString();
                 CPreflight.PTB_PRCSetDynParamValueString(idParam, Dpi);
                 System.Console.WriteLine("Variable: " + getString(varname));
                 System.Console.WriteLine("Key Value: " + Dpi);

@@ -55,7 +55,7 @@ namespace DiscardLayers
         {
             string str_uniquenumberresult = "";
             uniquenumber obj_uniquenumber = new uniquenumber();
-            int int_useridlength = Convert.ToInt32(str_loggedinid.Length);
+            int int_useridlength = str_loggedinid.Length;
             int int_currentlength = (30 - int_useridlength);
             str_uniquenumberresult = str_loggedinid + obj_uniquenumber.GetUniqueNumber(int_currentlength);
             obj_uniquenumber = null;

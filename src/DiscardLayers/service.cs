@@ -237,15 +237,13 @@ namespace DiscardLayers
             PropertyInfo prptydb = null;
             object objType = null;
             object int_status = null;
-            string str_obj = "";
             try
             {
-                str_obj = str_assemblyname;
-                type = Type.GetType(str_obj);
+                type = Type.GetType(str_assemblyname);
                 ctor = type.GetConstructor(Type.EmptyTypes);
                 objType = ctor.Invoke(new object[] { });
-                prptydb = (System.Type.GetType(str_obj)).GetProperty("db");
-                prptydb.SetValue(objType, Obj_Db, null); ;
+                prptydb = System.Type.GetType(str_assemblyname).GetProperty("db");
+                prptydb.SetValue(objType, Obj_Db, null);
                 method = type.GetMethod("start");
                 int_status = method.Invoke(objType, new object[] { str_transactionid, str_fileid, str_serviceid,  str_configxml});
             }
@@ -256,11 +254,11 @@ namespace DiscardLayers
             finally
             {
                 // These assignments only clear local variables; no resource is released.
-                if (type != (System.Type)null)
+                if (type != null)
                 {
                     type = null;
                 }
-                if (ctor != (System.Reflection.ConstructorInfo)null)
+                if (ctor != null)
                 {
                     ctor = null;
                 }
@@ -268,7 +266,7 @@ namespace DiscardLayers
                 {
                     objType = null;
                 }
-                if (method != (System.Reflection.MethodInfo)null)
+                if (method != null)
                 {
                     method = null;
                 }

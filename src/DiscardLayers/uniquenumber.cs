@@ -66,7 +66,7 @@ namespace DiscardLayers
                 incrementor = 0;
             }
             
-          int  difference = Convert.ToInt32(resultvalue.Length);
+          int  difference = resultvalue.Length;
           // Negative when the time and random parts already exceed the requested length; the
           // padding helpers then return nothing and the result is cut below.
           int int_difference = int_totalchar - difference;
@@ -195,7 +195,7 @@ namespace DiscardLayers
                     // Remaining length is recomputed from the built string because each chunk may
                     // add one or two characters. Two-digit chunks can still overshoot by one, and
                     // the caller trims.
-                    i = int_difference - Convert.ToInt32(random.Length);
+                    i = int_difference - random.Length;
                 }
 
                 random2 = null;
