@@ -40,7 +40,7 @@ namespace DiscardLayers
 {
     class Program
     {
-        #region Enumerations
+        #region Nested Classes
         /// <summary>
         /// Wraps the artwork_discardlayerseparation table. load fills a DataSet, and the properties
         /// read columns from its first row. Each property returns null while no row is loaded.
@@ -253,7 +253,7 @@ namespace DiscardLayers
             }
         }
 
-        #endregion Enumerations
+        #endregion Nested Classes
 
         #region Member
         private bool IsDisposed = false;
@@ -868,7 +868,7 @@ namespace DiscardLayers
             int VRes = Convert.ToInt32(VerticalResolution);
 
 
-            PngEncoder pnqEncoder = new PngEncoder();
+            PngEncoder pngEncoder = new PngEncoder();
             MemoryStream objstream = new MemoryStream(source);
             ColorManagementDecodeSettings obj_decodesettings = new ColorManagementDecodeSettings();
             // CMYK pages are decoded through the ICC profile named in the config, so the PNG
@@ -902,7 +902,7 @@ namespace DiscardLayers
                     errorlogger.logmessage("Save PNG Before>>>");
                     // Page files are numbered from 1. For version "V1", page 2 becomes
                     // "V1_convert_2.png", and the same number is stored as pngfile_page.
-                    obj_imgcollection[i].Save(convertpdfpath + Path.DirectorySeparatorChar + PNGFile + (i + 1) + ".png", pnqEncoder);
+                    obj_imgcollection[i].Save(convertpdfpath + Path.DirectorySeparatorChar + PNGFile + (i + 1) + ".png", pngEncoder);
                     errorlogger.logmessage("Save PNG After>>>");
                     // strbasefile receives the pngid and is later stored as the comparestatus
                     // pngid.
@@ -979,7 +979,7 @@ namespace DiscardLayers
                 obj_imgcollection[0].DecodingSettings = objDecodingsettings;
                 obj_imgcollection[0].Resize(HRes, (int)height);
                 errorlogger.logmessage("PNG_SAVE FILE BEFORE");
-                obj_imgcollection[0].Save(convertpdfpath + Path.DirectorySeparatorChar + "filename.png", pnqEncoder);
+                obj_imgcollection[0].Save(convertpdfpath + Path.DirectorySeparatorChar + "filename.png", pngEncoder);
                 errorlogger.logmessage("PNG_SAVE FILE AFTER");
             }
 
@@ -1114,10 +1114,10 @@ namespace DiscardLayers
                         XmlDocument objxmlDoc = new XmlDocument();
                         objxmlDoc.XmlResolver = null;
                         objxmlDoc.LoadXml(MetadataXML);
-                        XmlNode node3 = objxmlDoc.SelectSingleNode("/model/instance/smtag_file_type");
-                        if (node3 != null)
+                        XmlNode filetypenode = objxmlDoc.SelectSingleNode("/model/instance/smtag_file_type");
+                        if (filetypenode != null)
                         {
-                            node3.InnerText = "pngfile";
+                            filetypenode.InnerText = "pngfile";
                             MetadataXML = objxmlDoc.InnerXml;
                         }
                         else
@@ -1562,11 +1562,11 @@ namespace DiscardLayers
             {
                 System.Console.WriteLine("Doflatten Function>>");
 
-                int bgetResolution;
+                int iResolutionStatus;
                 // This must run before doflattenlayer. modifyDynParamCB reads dynamicDpi while the
                 // preflight is running, and if this calculation fails, the value passed to the
                 // profile is "0".
-                bgetResolution = calcOptimalDPI(PdfFilePath, out dynamicDpi);
+                iResolutionStatus = calcOptimalDPI(PdfFilePath, out dynamicDpi);
                 err = doflattenlayer(FileTokenId, PdfFilePath, str_discardlayerprofilepath, str_newfilepath);
 
                 if (err == PTB_EError.PTB_OK)
@@ -1685,24 +1685,24 @@ namespace DiscardLayers
                 {
                     case CPreflight.PTB_ESequenceState.begin:
                         Tab = "\t";
-                        var If = "";
+                        var Step = "";
                         if (!string.IsNullOrEmpty(profile))
                         {
-                            If = "with Profile: " + '"' + profile + '"';
+                            Step = "with Profile: " + '"' + profile + '"';
                         }
                         if (!string.IsNullOrEmpty(rule))
                         {
-                            If = "with Rule: " + '"' + rule + '"';
+                            Step = "with Rule: " + '"' + rule + '"';
                         }
                         if (!string.IsNullOrEmpty(fixup))
                         {
-                            If = "with Fixup: " + '"' + fixup + '"';
+                            Step = "with Fixup: " + '"' + fixup + '"';
                         }
                         if (!string.IsNullOrEmpty(action))
                         {
-                            If = "with Action: " + '"' + action + '"';
+                            Step = "with Action: " + '"' + action + '"';
                         }
-                        System.Console.WriteLine("Sequence step begins " + If);
+                        System.Console.WriteLine("Sequence step begins " + Step);
                         break;
 
                     case CPreflight.PTB_ESequenceState.noneResult:

@@ -99,7 +99,7 @@ namespace DiscardLayers
         //For checking existing sequence number
         private string CreateSequenceNumber(int int_difference, ServiceDb obj_db)
         {
-            string dbsequenceno = creatdbesequencenumber(int_difference, obj_db);
+            string dbsequenceno = createdbsequencenumber(int_difference, obj_db);
 
             // An empty database result falls back to random padding of the same length.
             if (dbsequenceno == "" || dbsequenceno == null)
@@ -111,7 +111,7 @@ namespace DiscardLayers
         }//private string CreateSequenceNumber(int int_difference, ServiceDb obj_db)
 
 
-        private string creatdbesequencenumber(int int_difference, ServiceDb obj_db)
+        private string createdbsequencenumber(int int_difference, ServiceDb obj_db)
         {
 
            
@@ -150,7 +150,7 @@ namespace DiscardLayers
             }
 
             return sequenceno;
-        }//private string creatdbesequencenumber(int int_difference, ServiceDb obj_db)
+        }//private string createdbsequencenumber(int int_difference, ServiceDb obj_db)
 
         /// <summary>
         /// to create random characters of the given length
